@@ -42,9 +42,9 @@ namespace pridevel.Functions.WP7.WOL
                 // parse IP address
                 var hostAddress = IPAddress.Parse( computer );
                 // the mac address is passed as a string, split to get bytes
-                var mac = macAddress.Split( ':' );
+                var mac = macAddress.Split( ':', '-' );
                 var macData = new byte[ mac.Length ];
-                // Each colon-separated part is read as hex, so "1A" becomes 26. A part above FF
+                // Each part between ':' or '-' is read as hex, so "1A" becomes 26. A part above FF
                 // throws OverflowException, and a non-hex part throws FormatException.
                 for (int i = 0; i < mac.Length; i++)
                     macData[ i ] = Convert.ToByte( Convert.ToUInt32( mac[ i ], 16 ) );
