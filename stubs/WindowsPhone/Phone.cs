@@ -28,6 +28,7 @@ namespace WindowsPhone
     {
         internal static TextWriter Out = Console.Out;
         private const string Help = "commands: pivot HEADER | type NAME TEXT | click NAME | tap N | wait SECONDS | back";
+        private const string Divider = "----------------------------------------";
 
         /// <summary>WindowsPhone &lt;path to galdeRel.dll&gt; [isolated-storage folder]</summary>
         public static int Main(string[] args)
@@ -62,10 +63,11 @@ namespace WindowsPhone
                 PhoneApplicationFrame.Current.Navigate(page);
             }))
                 return 1;
-            Out.WriteLine(Help);
+            Out.WriteLine(Help + "\n" + Divider);
             Screen(page);
             for (string line; (line = input.ReadLine()?.Trim()) != null && line != "back";)
             {
+                Out.WriteLine(Divider + "\n> " + line);
                 Action command;
                 try
                 {
@@ -77,7 +79,7 @@ namespace WindowsPhone
                 }
                 if (command == null)
                 {
-                    Out.WriteLine("?? nothing to do for: " + line + "\n" + Help);
+                    Out.WriteLine("?? nothing to do; " + Help);
                     continue;
                 }
                 if (!Step(app, command))
@@ -116,20 +118,20 @@ namespace WindowsPhone
             switch (verb)
             {
                 case "pivot":
-                    var pivot = Tree(page).OfType<Pivot>().First();
+                    var pivot = Visible(page).OfType<Pivot>().First();
                     var item = pivot.Items.OfType<PivotItem>().First(i => Equals(i.Header, argument));
                     return () => pivot.SelectedItem = item;
                 case "type":
-                    var box = (TextBox)page.FindName(argument.Split(' ')[0]);
+                    var box = Visible(page).OfType<TextBox>().First(b => b.Name == argument.Split(' ')[0]);
                     return () => box.Text = argument.Contains(' ') ? argument.Split(' ', 2)[1] : "";
                 case "click":
-                    var clickable = page.FindName(argument) as IClickable
+                    var clickable = Visible(page).OfType<Button>().FirstOrDefault(b => b.Name == argument) as IClickable
                         ?? page.ApplicationBar.Buttons.Concat(page.ApplicationBar.MenuItems).First(b => b.Text == argument);
                     return clickable.Press;
                 case "tap":
-                    var list = Tree(page).OfType<ListBox>().First();
+                    var list = Visible(page).OfType<ListBox>().First();
                     var index = int.Parse(argument) - 1;
-                    var card = Tree((UIElement)list.ItemContainerGenerator.ContainerFromIndex(index)).OfType<TextBlock>().First();
+                    var card = Visible((UIElement)list.ItemContainerGenerator.ContainerFromIndex(index)).OfType<TextBlock>().First();
                     return () =>
                     {
                         list.SelectedItem = list.Items[index];
@@ -150,11 +152,12 @@ namespace WindowsPhone
             }
         }
 
-        private static IEnumerable<UIElement> Tree(UIElement element) => element.VisualChildren.SelectMany(Tree).Prepend(element);
+        /// <summary>What is on the screen: of a pivot, only its current item.</summary>
+        private static IEnumerable<UIElement> Visible(UIElement element) =>
+            (element is Pivot pivot ? new[] { (UIElement)pivot.SelectedItem } : element.VisualChildren).SelectMany(Visible).Prepend(element);
 
         private static void Screen(PhoneApplicationPage page)
         {
-            Out.WriteLine("----------------------------------------");
             Print(page);
             Out.WriteLine("app bar: " + string.Join(" ", page.ApplicationBar.Buttons.Select(b => $"[{b.Text}]"))
                 + "   menu: " + string.Join(" ", page.ApplicationBar.MenuItems.Select(m => $"[{m.Text}]")));
@@ -172,7 +175,7 @@ namespace WindowsPhone
                 case ListBox list:
                     for (int i = 0; i < list.Items.Count; i++)
                     {
-                        var card = Tree((UIElement)list.ItemContainerGenerator.ContainerFromIndex(i)).ToList();
+                        var card = Visible((UIElement)list.ItemContainerGenerator.ContainerFromIndex(i)).ToList();
                         Out.WriteLine($"{(list.Items[i] == list.SelectedItem ? ">" : " ")} {i + 1}. "
                             + string.Join(" | ", card.OfType<TextBlock>().Select(t => t.Text))
                             + string.Concat(card.OfType<Rectangle>().Select(r => $"  {r.Name}={r.Height}")));
