@@ -20,7 +20,7 @@ namespace System.Windows
 
     public enum MessageBoxButton { OK }
 
-    public enum MessageBoxResult { None, OK }
+    public enum MessageBoxResult { OK }
 
     public static class MessageBox
     {
