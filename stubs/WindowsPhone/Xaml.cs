@@ -113,8 +113,7 @@ namespace System.Windows
 
         private static object Convert(string value, Type type)
         {
-            type = Nullable.GetUnderlyingType(type) ?? type;
-            return type.IsEnum ? Enum.Parse(type, value) : System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+            return System.Convert.ChangeType(value, Nullable.GetUnderlyingType(type) ?? type, CultureInfo.InvariantCulture);
         }
     }
 }
