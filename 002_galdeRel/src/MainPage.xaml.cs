@@ -106,11 +106,19 @@ namespace galdeRel
         private void save_config_Click(object sender, RoutedEventArgs e)
         {
             System.IO.IsolatedStorage.IsolatedStorageSettings settings = System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings;
-            // Non-numeric text makes Convert.ToInt32 throw, and nothing here catches it.
-            settings["port"] = Convert.ToInt32(port.Text);
-            settings.Save();
+            int rPort;
+            // Empty or non-numeric text is refused, as btn_save_Click refuses bad input.
+            if (Int32.TryParse(port.Text, out rPort))
+            {
+                settings["port"] = rPort;
+                settings.Save();
 
-            SignalSend("Configuration saved.");
+                SignalSend("Configuration saved.");
+            }
+            else
+            {
+                MessageBox.Show("Input is invalid! Please try again.", "Error", MessageBoxButton.OK);
+            }
         }
 
         private void add_Host_Click(object sender, EventArgs e)

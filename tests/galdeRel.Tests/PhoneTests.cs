@@ -56,8 +56,9 @@ public class PhoneTests : IDisposable
     public void AddedHostsAreListedAgainOnTheNextStart()
     {
         var screens = Run(AddHost("one", "00:11:22:33:44:01").Concat(AddHost("two", "00-11-22-33-44-02"))
-            .Concat(new[] { "type new_Name", "click btn_save" }).ToArray());
+            .Concat(new[] { "type new_Name", "click btn_save", "pivot config", "type port abc", "click save_config" }).ToArray());
         Assert.Contains("_status: Host was saved.", screens[5]);
+        Assert.Contains("message box [Error]: Input is invalid! Please try again.", screens[^4]);
         Assert.Contains("message box [Error]: Input is invalid! Please try again.", screens[^1]);
 
         screens = Run("pivot config", "pivot help");
