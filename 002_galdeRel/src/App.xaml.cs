@@ -228,11 +228,13 @@ namespace galdeRel
             PhoneApplicationFrame frame = Application.Current.RootVisual as PhoneApplicationFrame;
             MainPage mp = frame.Content as MainPage;
 
-            // ContainerFromIndex gives null for items whose container has not been created, and
-            // the cast and FindName that follow assume it is not null.
+            // ContainerFromIndex gives null for items whose container has not been created; those
+            // are skipped.
             for (int i = 0; i < mp.hosts.Items.Count; i++)
             {
                 ListBoxItem myListBoxItem = (ListBoxItem)(mp.hosts.ItemContainerGenerator.ContainerFromIndex(i));
+                if (myListBoxItem == null)
+                    continue;
                 Grid grd = FindFirstElementInVisualTree<Grid>(myListBoxItem);
                 Rectangle rec = (Rectangle)grd.FindName("line");
                 rec.Height = 3;
