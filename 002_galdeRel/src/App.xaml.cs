@@ -36,6 +36,7 @@ namespace galdeRel
                 context.CreateDatabase();
                 
             }
+            context.Dispose();
             
 
             // Global handler for uncaught exceptions.

@@ -65,7 +65,7 @@ namespace System.Data.Linq
         void Submit(SqliteConnection connection);
     }
 
-    public class DataContext
+    public class DataContext : IDisposable
     {
         private readonly string file;
         private readonly List<ITable> tables = new List<ITable>();
@@ -98,6 +98,9 @@ namespace System.Data.Linq
             foreach (var table in tables)
                 table.Submit(connection);
         }
+
+        /// <summary>Each call opens and closes its own connection, so nothing is held between calls.</summary>
+        public void Dispose() { }
 
         internal SqliteConnection Open()
         {
