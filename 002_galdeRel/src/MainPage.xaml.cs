@@ -156,6 +156,7 @@ namespace galdeRel
                 dt.Interval = TimeSpan.FromSeconds(1.5);
                 dt.Tick += (sender, args) =>
                 {
+                    dt.Stop();
                     _status.Text = "";
                 };
                 dt.Start();

@@ -245,6 +245,8 @@ namespace System.Windows.Threading
             Dispatcher.Main.Timers.Add(this);
         }
 
+        public void Stop() => Dispatcher.Main.Timers.Remove(this);
+
         internal void Fire()
         {
             Due = Dispatcher.Clock.Elapsed + Interval;
