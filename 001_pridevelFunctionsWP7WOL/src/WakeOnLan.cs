@@ -53,17 +53,20 @@ namespace pridevel.Functions.WP7.WOL
                 SocketAsyncEventArgs sender = new SocketAsyncEventArgs() { RemoteEndPoint = new IPEndPoint( hostAddress, port ) };
 
                 // event handler called when sent is complete
-                sender.Completed += ( sd, args ) => { var x = args.SocketError; };
+                sender.Completed += ( sd, args ) => { _readyEvent.Set(); };
 
                 // create the magic packet to send
                 var bytes = MagicPacket( macData );
                 // The whole packet goes out as a single datagram.
                 sender.SetBuffer( bytes, 0, bytes.Length );
 
-                // SendSignal the packet
-                _readyEvent.Set();
-                _socket.SendToAsync( sender );
+                // SendSignal the packet; a send that completes at once raises no Completed event
+                _readyEvent.Reset();
+                if (!_socket.SendToAsync( sender ))
+                    _readyEvent.Set();
                 _readyEvent.WaitOne( TIMEOUT );
+                if (sender.SocketError != SocketError.Success)
+                    throw new SocketException( (int)sender.SocketError );
             }
             else
                 throw new InvalidOperationException( "Socket is not initialized." );

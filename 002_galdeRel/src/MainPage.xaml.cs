@@ -62,16 +62,24 @@ namespace galdeRel
                 // "Wake up all" acts only when the hosts pivot is showing.
                 if (this.pivot.SelectedItem == this.pivot.Items[0])
                 {
-                    // Unlike Grid_Tap, this loop does not check or raise the trial packet count.
-                    foreach (Object item in this.hosts.Items)
+                    try
                     {
-                        Host host = (Host)item;
-                        host.WakeUp();
+                        // Unlike Grid_Tap, this loop does not check or raise the trial packet count.
+                        foreach (Object item in this.hosts.Items)
+                        {
+                            Host host = (Host)item;
+                            host.WakeUp();
 
+                        }
+                        // The status message appears only if at least one host was listed.
+                        if(this.hosts.Items.Count()>0)
+                            SignalSend("Signal has been send.");
                     }
-                    // The status message appears only if at least one host was listed.
-                    if(this.hosts.Items.Count()>0)
-                        SignalSend("Signal has been send.");
+                    catch (Exception ex)
+                    {
+                        // As in Grid_Tap, a wake that fails is shown and ends the loop.
+                        MessageBox.Show((ex.InnerException ?? ex).Message, "Error", MessageBoxButton.OK);
+                    }
                 }
             }
             else
