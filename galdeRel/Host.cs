@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Data.Linq;
 using System.Data.Linq.Mapping;
-using System.Net.Sockets;
 using pridevel.Functions.WP7.WOL;
 
 namespace galdeRel

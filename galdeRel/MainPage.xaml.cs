@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using A = galdeRel.App;
 using pridevel.Functions.WP7.WOL;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
