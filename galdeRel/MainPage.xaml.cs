@@ -34,7 +34,7 @@ namespace galdeRel
             // Rebuilds the bound list from the database on every navigation. Hosts saved with
             // btn_save are only inserted on submit, so they need the SubmitChanges in
             // OnNavigatedFrom to last.
-            this.Hosts = new ObservableCollection<Host>(this.context.Hosts.Cast<Host>().Select(d => d));
+            this.Hosts = new ObservableCollection<Host>(this.context.Hosts);
             base.OnNavigatedTo(e);
         }
 
